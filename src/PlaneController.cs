@@ -125,6 +125,7 @@ public class PlaneController : NetworkBehaviour
             {
                 network.thisServer = true;
                 username = uName;
+                NetworkServer.RegisterHandler(1002, OnServerReceiveVelocity);
 
             } else
             {

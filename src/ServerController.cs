@@ -143,6 +143,41 @@ public partial class ServerController : NetworkBehaviour
         sL.Add(playerStatInstance);
     }
 
+    // Applies an added or replaced entry to the plane it names: score, alive, and each part shown with its cut or hidden once detached
+    void OnListChanged(SyncListPlayerStatList.Operation op, int index)
+    {
+        if (op != SyncListPlayerStatList.Operation.OP_ADD && op != SyncListPlayerStatList.Operation.OP_SET)
+        {
+            return;
+        }
+        PlayerStatList stats = _syncPlayerStats[index];
+        List<GameObject> planes = new List<GameObject>(GameObject.FindGameObjectsWithTag("LocalPlayer"));
+        planes.AddRange(GameObject.FindGameObjectsWithTag("NonLocalPlayer"));
+        foreach (GameObject pl in planes)
+        {
+            PlaneController pC = pl.GetComponent<PlaneController>();
+            if (pC != null && pC.netId == stats.playerID)
+            {
+                pC.scoreLocal = stats.score;
+                pC.isAlive = stats.isAlive;
+                ShowPart(pC.eL.gameObject, stats.eA, stats.eC);
+                ShowPart(pC.body.gameObject, stats.bA, stats.bC);
+                ShowPart(pC.propellorTR.gameObject, stats.pA, stats.pC);
+                ShowPart(pC.wing.gameObject, stats.wA, stats.wC);
+                ShowPart(pC.rudder.gameObject, stats.rA, stats.rC);
+            }
+        }
+    }
+
+    void ShowPart(GameObject part, bool attached, float cut)
+    {
+        part.SetActive(attached);
+        if (attached)
+        {
+            part.GetComponent<Renderer>().material.SetFloat("_Cutoff", cut);
+        }
+    }
+
     [Command]
     void CmdUpdatePlayerSettings(PlayerStatList pSL)
     {
