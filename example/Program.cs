@@ -35,7 +35,7 @@ public static class Program
             try { Command(words); }
             catch (Exception e) when (e is FormatException || e is ArgumentException || e is IndexOutOfRangeException)
             {
-                Console.WriteLine("? " + line);
+                Console.WriteLine("? " + line + ": " + e.Message);
             }
         }
     }
@@ -44,13 +44,9 @@ public static class Program
     {
         switch (w[0])
         {
-            case "key": Hold(Key(w[1]), 1); break;
-            case "hold": Hold(Key(w[1]), int.Parse(w[2])); break;
-            case "mouse":
-                Input.PressMouse(int.Parse(w[1]));
-                Frames(int.Parse(w[2]));
-                Input.ReleaseMouse(int.Parse(w[1]));
-                break;
+            case "key": Hold(w[1], 1); break;
+            case "hold": Hold(w[1], int.Parse(w[2])); break;
+            case "mouse": Hold("Mouse" + w[1], int.Parse(w[2])); break;
             case "wait": Frames((int)Math.Round(float.Parse(w[1], System.Globalization.CultureInfo.InvariantCulture) / Time.fixedDeltaTime)); break;
             case "click": Click(w[1]); break;
             case "type": Type(w[1], w.Length > 2 ? w[2] : ""); break;
@@ -63,13 +59,13 @@ public static class Program
         }
     }
 
-    static KeyCode Key(string name) { return Enum.Parse<KeyCode>(name, true); }
-
-    static void Hold(KeyCode key, int frames)
+    // Keys joined by '+' are held together, e.g. Mouse1+D.
+    static void Hold(string keys, int frames)
     {
-        Input.Press(key);
+        KeyCode[] held = Array.ConvertAll(keys.Split('+'), k => Enum.Parse<KeyCode>(k, true));
+        foreach (KeyCode key in held) Input.Press(key);
         Frames(frames);
-        Input.Release(key);
+        foreach (KeyCode key in held) Input.Release(key);
     }
 
     static void Frames(int n)
@@ -160,7 +156,7 @@ public static class Program
                 if (first == null) first = go;
             }
         }
-        if (first == null) throw new ArgumentException(label);
+        if (first == null) throw new ArgumentException("no object " + label);
         return first;
     }
 

@@ -14,25 +14,22 @@ namespace UnityEngine
         public static float time { get { return frameCount * 0.02f; } }
     }
 
-    public enum KeyCode { None, A, C, D, E, F, H, Q, R, S, W, X, Space, UpArrow, DownArrow, LeftArrow, RightArrow }
+    public enum KeyCode { None, A, C, D, E, F, H, Q, R, S, W, X, Space, UpArrow, DownArrow, LeftArrow, RightArrow, Mouse0, Mouse1, Mouse2 }
 
-    // The host presses and releases keys and mouse buttons; a press or release is seen in the next frame.
+    // The host presses and releases keys and mouse buttons (Mouse0..2); a press or release is seen in the next frame.
     public static class Input
     {
         static HashSet<KeyCode> held = new HashSet<KeyCode>(), down = new HashSet<KeyCode>(), up = new HashSet<KeyCode>();
-        static HashSet<int> mouseHeld = new HashSet<int>(), mouseDown = new HashSet<int>(), mouseUp = new HashSet<int>();
 
         public static void Press(KeyCode key) { if (held.Add(key)) down.Add(key); }
         public static void Release(KeyCode key) { if (held.Remove(key)) up.Add(key); }
-        public static void PressMouse(int button) { if (mouseHeld.Add(button)) mouseDown.Add(button); }
-        public static void ReleaseMouse(int button) { if (mouseHeld.Remove(button)) mouseUp.Add(button); }
 
         public static bool GetKey(KeyCode key) { return held.Contains(key); }
         public static bool GetKeyDown(KeyCode key) { return down.Contains(key); }
         public static bool GetKeyUp(KeyCode key) { return up.Contains(key); }
-        public static bool GetMouseButton(int button) { return mouseHeld.Contains(button); }
-        public static bool GetMouseButtonDown(int button) { return mouseDown.Contains(button); }
-        public static bool GetMouseButtonUp(int button) { return mouseUp.Contains(button); }
+        public static bool GetMouseButton(int button) { return GetKey(KeyCode.Mouse0 + button); }
+        public static bool GetMouseButtonDown(int button) { return GetKeyDown(KeyCode.Mouse0 + button); }
+        public static bool GetMouseButtonUp(int button) { return GetKeyUp(KeyCode.Mouse0 + button); }
 
         public static float GetAxis(string axisName)
         {
@@ -48,12 +45,12 @@ namespace UnityEngine
 
         internal static void EndFrame()
         {
-            down.Clear(); up.Clear(); mouseDown.Clear(); mouseUp.Clear();
+            down.Clear(); up.Clear();
         }
 
         internal static void Reset()
         {
-            EndFrame(); held.Clear(); mouseHeld.Clear();
+            EndFrame(); held.Clear();
         }
     }
 
