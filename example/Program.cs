@@ -181,8 +181,7 @@ public static class Program
     static void Print(GameObject go, string indent)
     {
         Console.WriteLine(indent + Label(go) + (go.activeSelf ? "" : " (hidden)") + Describe(go));
-        if (go.activeSelf)
-            foreach (Transform child in go.transform) Print(child.gameObject, indent + "  ");
+        foreach (Transform child in go.transform) Print(child.gameObject, indent + "  ");
     }
 
     static string Describe(GameObject go)
