@@ -149,7 +149,7 @@ public static class Program
         GameObject first = null;
         foreach (GameObject go in Host.objects)
         {
-            if (Label(go) == label) return go;
+            if (Label(go) == label || go.name + "#" + go.GetInstanceID() == label) return go;
             if (go.name == label && go.activeInHierarchy)
             {
                 if (go.GetComponentInParent<PlaneController>() == LocalPlayer() && LocalPlayer() != null) return go;
