@@ -69,7 +69,7 @@ public class DamageTests
         NetworkPartController piece = Play.All("BrokenWing(Clone)")[0].GetComponent<NetworkPartController>();
         Assert.Equal(1, piece.cutVal);
         Assert.Equal(Play.Local.netId, piece.parentNetID);
-        Assert.True(Vector3.Distance(wing.transform.position, piece.transform.position) < 1);
+        Assert.True((wing.transform.position - piece.transform.position).magnitude < 1);
     }
 
     [Fact]

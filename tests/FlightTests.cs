@@ -29,7 +29,7 @@ public class FlightTests
         Quaternion before = Play.Local.transform.rotation;
         Play.More("hold " + key + " 25");
         Assert.Equal(mesh, Play.Part<MeshFilter>(part).mesh.name);
-        Assert.True(Vector3.Distance(before * Vector3.up, Play.Local.transform.up) > 0.01f || Vector3.Distance(before * Vector3.right, Play.Local.transform.right) > 0.01f);
+        Assert.True((before * Vector3.up - Play.Local.transform.up).magnitude > 0.01f || (before * Vector3.right - Play.Local.transform.right).magnitude > 0.01f);
         Play.More("wait 0.02");
         Assert.EndsWith("Neutral", Play.Part<MeshFilter>(part).mesh.name);
     }
@@ -78,13 +78,13 @@ public class FlightTests
         Play.Run("key H\nwait 1");
         Transform plane = Play.Local.transform, cam = Play.Local.cameraController.transform;
         Vector3 behind = new Vector3(-19.53f, 3.74f, -0.96f);
-        Assert.True(Vector3.Distance(behind, plane.InverseTransformPoint(cam.position)) < 0.1f);
+        Assert.True((behind - plane.InverseTransformPoint(cam.position)).magnitude < 0.1f);
         Play.More("hold Mouse1+D 50");
-        Assert.True(Vector3.Distance(behind, plane.InverseTransformPoint(cam.position)) > 0.5f);
+        Assert.True((behind - plane.InverseTransformPoint(cam.position)).magnitude > 0.5f);
         Play.More("hold C 1");
-        Assert.True(Vector3.Distance(behind, plane.InverseTransformPoint(cam.position)) < 0.1f);
+        Assert.True((behind - plane.InverseTransformPoint(cam.position)).magnitude < 0.1f);
         Play.More("hold F 2");
-        Assert.True(Vector3.Distance(new Vector3(20, 4, 0), plane.InverseTransformPoint(cam.position)) < 0.1f);
+        Assert.True((new Vector3(20, 4, 0) - plane.InverseTransformPoint(cam.position)).magnitude < 0.1f);
     }
 
     [Fact]

@@ -2,7 +2,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Text;
 using UnityEngine;
 
 namespace UnityEngine.Networking
@@ -13,7 +12,6 @@ namespace UnityEngine.Networking
         private readonly uint m_Value;
         public NetworkInstanceId(uint value) { m_Value = value; }
         public uint Value { get { return m_Value; } }
-        public static readonly NetworkInstanceId Invalid = new NetworkInstanceId(uint.MaxValue);
         public static readonly NetworkInstanceId Zero = new NetworkInstanceId(0);
         public bool IsEmpty() { return m_Value == 0; }
         public static bool operator ==(NetworkInstanceId a, NetworkInstanceId b) { return a.m_Value == b.m_Value; }
@@ -28,28 +26,14 @@ namespace UnityEngine.Networking
     {
         private readonly List<byte> m_Buffer = new List<byte>();
         public NetworkWriter() { }
-        public int Position { get { return m_Buffer.Count; } }
         public byte[] ToArray() { return m_Buffer.ToArray(); }
 
         private void WriteLE(byte[] bytes) { if (!BitConverter.IsLittleEndian) Array.Reverse(bytes); m_Buffer.AddRange(bytes); }
 
         public void Write(bool value) { m_Buffer.Add(value ? (byte)1 : (byte)0); }
-        public void Write(byte value) { m_Buffer.Add(value); }
-        public void Write(short value) { WriteLE(BitConverter.GetBytes(value)); }
-        public void Write(ushort value) { WriteLE(BitConverter.GetBytes(value)); }
-        public void Write(int value) { WriteLE(BitConverter.GetBytes(value)); }
-        public void Write(uint value) { WriteLE(BitConverter.GetBytes(value)); }
         public void Write(float value) { WriteLE(BitConverter.GetBytes(value)); }
         public void Write(Vector3 value) { Write(value.x); Write(value.y); Write(value.z); }
         public void Write(NetworkInstanceId value) { WritePackedUInt32(value.Value); }
-
-        // Byte count (packed) followed by the UTF-8 bytes; null is written as "".
-        public void Write(string value)
-        {
-            byte[] bytes = Encoding.UTF8.GetBytes(value ?? string.Empty);
-            WritePackedUInt32((uint)bytes.Length);
-            m_Buffer.AddRange(bytes);
-        }
 
         // 7 bits per byte, low bits first; high bit set means more bytes follow.
         public void WritePackedUInt32(uint value)
@@ -80,20 +64,9 @@ namespace UnityEngine.Networking
 
         public byte ReadByte() { return Take(1)[0]; }
         public bool ReadBoolean() { return ReadByte() != 0; }
-        public short ReadInt16() { return BitConverter.ToInt16(TakeLE(2), 0); }
-        public ushort ReadUInt16() { return BitConverter.ToUInt16(TakeLE(2), 0); }
-        public int ReadInt32() { return BitConverter.ToInt32(TakeLE(4), 0); }
-        public uint ReadUInt32() { return BitConverter.ToUInt32(TakeLE(4), 0); }
         public float ReadSingle() { return BitConverter.ToSingle(TakeLE(4), 0); }
         public Vector3 ReadVector3() { return new Vector3(ReadSingle(), ReadSingle(), ReadSingle()); }
         public NetworkInstanceId ReadNetworkId() { return new NetworkInstanceId(ReadPackedUInt32()); }
-
-        public string ReadString()
-        {
-            uint length = ReadPackedUInt32();
-            if (length > int.MaxValue) throw new IndexOutOfRangeException("NetworkReader: bad string length");
-            return Encoding.UTF8.GetString(Take((int)length));
-        }
 
         public uint ReadPackedUInt32()
         {
@@ -143,32 +116,12 @@ namespace UnityEngine.Networking
 
         public int Count { get { return m_Objects.Count; } }
 
-        public T this[int i]
-        {
-            get { return m_Objects[i]; }
-            set { m_Objects[i] = RoundTrip(value); Notify(Operation.OP_SET, i); }
-        }
+        public T this[int i] { get { return m_Objects[i]; } }
 
         public void Add(T item) { m_Objects.Add(RoundTrip(item)); Notify(Operation.OP_ADD, m_Objects.Count - 1); }
         public void RemoveAt(int i) { m_Objects.RemoveAt(i); Notify(Operation.OP_REMOVEAT, i); }
-        public void Clear() { m_Objects.Clear(); Notify(Operation.OP_CLEAR, 0); }
 
-        public bool Remove(T item)
-        {
-            int i = IndexOf(item);
-            if (i < 0) return false;
-            m_Objects.RemoveAt(i);
-            Notify(Operation.OP_REMOVE, i);
-            return true;
-        }
-
-        public int IndexOf(T item)
-        {
-            EqualityComparer<T> cmp = EqualityComparer<T>.Default;
-            for (int i = 0; i < m_Objects.Count; i++)
-                if (cmp.Equals(m_Objects[i], item)) return i;
-            return -1;
-        }
+        public int IndexOf(T item) { return m_Objects.IndexOf(item); }
 
         public IEnumerator<T> GetEnumerator() { return m_Objects.GetEnumerator(); }
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }

@@ -14,11 +14,8 @@ namespace UnityEngine
         public static Vector3 zero { get { return new Vector3(0f, 0f, 0f); } }
         public static Vector3 one { get { return new Vector3(1f, 1f, 1f); } }
         public static Vector3 forward { get { return new Vector3(0f, 0f, 1f); } }
-        public static Vector3 back { get { return new Vector3(0f, 0f, -1f); } }
         public static Vector3 right { get { return new Vector3(1f, 0f, 0f); } }
-        public static Vector3 left { get { return new Vector3(-1f, 0f, 0f); } }
         public static Vector3 up { get { return new Vector3(0f, 1f, 0f); } }
-        public static Vector3 down { get { return new Vector3(0f, -1f, 0f); } }
 
         public float magnitude { get { return System.MathF.Sqrt(x * x + y * y + z * z); } }
         public float sqrMagnitude { get { return x * x + y * y + z * z; } }
@@ -27,30 +24,6 @@ namespace UnityEngine
         public Vector3 normalized
         {
             get { float m = magnitude; return m > 1e-5f ? this / m : zero; }
-        }
-
-        public float this[int index]
-        {
-            get
-            {
-                switch (index)
-                {
-                    case 0: return x;
-                    case 1: return y;
-                    case 2: return z;
-                    default: throw new System.IndexOutOfRangeException("Vector3 index must be 0, 1 or 2");
-                }
-            }
-            set
-            {
-                switch (index)
-                {
-                    case 0: x = value; break;
-                    case 1: y = value; break;
-                    case 2: z = value; break;
-                    default: throw new System.IndexOutOfRangeException("Vector3 index must be 0, 1 or 2");
-                }
-            }
         }
 
         public static Vector3 operator +(Vector3 a, Vector3 b) { return new Vector3(a.x + b.x, a.y + b.y, a.z + b.z); }
@@ -74,10 +47,6 @@ namespace UnityEngine
         {
             return new Vector3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
         }
-        public static float Distance(Vector3 a, Vector3 b) { return (a - b).magnitude; }
-        public static Vector3 Scale(Vector3 a, Vector3 b) { return new Vector3(a.x * b.x, a.y * b.y, a.z * b.z); }
-        // t is clamped to [0, 1].
-        public static Vector3 Lerp(Vector3 a, Vector3 b, float t) { t = Mathf.Clamp01(t); return a + (b - a) * t; }
 
         // "(1000.0, 0.0, -2000.0)"; negative zero prints as "0.0".
         public override string ToString()
@@ -93,22 +62,7 @@ namespace UnityEngine
         public float x, y;
 
         public Vector2(float x, float y) { this.x = x; this.y = y; }
-
-        public static Vector2 zero { get { return new Vector2(0f, 0f); } }
-        public float magnitude { get { return System.MathF.Sqrt(x * x + y * y); } }
-
-        public static Vector2 operator +(Vector2 a, Vector2 b) { return new Vector2(a.x + b.x, a.y + b.y); }
-        public static Vector2 operator -(Vector2 a, Vector2 b) { return new Vector2(a.x - b.x, a.y - b.y); }
-        public static Vector2 operator *(Vector2 a, float d) { return new Vector2(a.x * d, a.y * d); }
-        public static Vector2 operator *(float d, Vector2 a) { return new Vector2(a.x * d, a.y * d); }
         public static Vector2 operator /(Vector2 a, float d) { return new Vector2(a.x / d, a.y / d); }
-
-        // "(1.0, 2.0)"; negative zero prints as "0.0".
-        public override string ToString()
-        {
-            string F(float f) { string s = f.ToString("F1", CultureInfo.InvariantCulture); return s == "-0.0" ? "0.0" : s; }
-            return "(" + F(x) + ", " + F(y) + ")";
-        }
     }
 
     // Rotation quaternion (x, y, z imaginary, w real); Hamilton product, left-handed axes.
@@ -215,13 +169,6 @@ namespace UnityEngine
                 }
                 return new Vector3((float)Wrap(ex), (float)Wrap(ey), (float)Wrap(ez));
             }
-            set { this = Euler(value); }
-        }
-
-        public override string ToString()
-        {
-            CultureInfo c = CultureInfo.InvariantCulture;
-            return "(" + x.ToString("F5", c) + ", " + y.ToString("F5", c) + ", " + z.ToString("F5", c) + ", " + w.ToString("F5", c) + ")";
         }
     }
 
@@ -231,13 +178,10 @@ namespace UnityEngine
         public float r, g, b, a;
 
         public Color(float r, float g, float b, float a) { this.r = r; this.g = g; this.b = b; this.a = a; }
-        public Color(float r, float g, float b) { this.r = r; this.g = g; this.b = b; a = 1f; }
 
         public static Color red { get { return new Color(1f, 0f, 0f, 1f); } }
         public static Color yellow { get { return new Color(1f, 0.92156863f, 0.015686275f, 1f); } }
         public static Color white { get { return new Color(1f, 1f, 1f, 1f); } }
-        public static Color black { get { return new Color(0f, 0f, 0f, 1f); } }
-        public static Color clear { get { return new Color(0f, 0f, 0f, 0f); } }
 
         public static bool operator ==(Color x, Color y) { return x.r == y.r && x.g == y.g && x.b == y.b && x.a == y.a; }
         public static bool operator !=(Color x, Color y) { return !(x == y); }
@@ -266,7 +210,6 @@ namespace UnityEngine
         public const float PI = 3.14159274f;
         public const float Deg2Rad = PI / 180f;
         public const float Rad2Deg = 180f / PI;
-        public const float Epsilon = float.Epsilon;
 
         // 1 for f >= 0 (including 0), else -1.
         public static float Sign(float f) { return f >= 0f ? 1f : -1f; }
@@ -274,31 +217,11 @@ namespace UnityEngine
         public static float Exp(float f) { return System.MathF.Exp(f); }
         public static float Sin(float f) { return System.MathF.Sin(f); }
         public static float Cos(float f) { return System.MathF.Cos(f); }
-        public static float Tan(float f) { return System.MathF.Tan(f); }
         public static float Atan(float f) { return System.MathF.Atan(f); }
-        public static float Atan2(float y, float x) { return System.MathF.Atan2(y, x); }
-        public static float Sqrt(float f) { return System.MathF.Sqrt(f); }
-        public static float Min(float a, float b) { return a < b ? a : b; }
-        public static float Max(float a, float b) { return a > b ? a : b; }
         public static float Clamp(float value, float min, float max) { return value < min ? min : value > max ? max : value; }
-        public static int Clamp(int value, int min, int max) { return value < min ? min : value > max ? max : value; }
         public static float Clamp01(float value) { return Clamp(value, 0f, 1f); }
         // Half to even, like Math.Round.
         public static int RoundToInt(float f) { return (int)System.Math.Round(f); }
-        public static float Round(float f) { return (float)System.Math.Round(f); }
-        public static int FloorToInt(float f) { return (int)System.Math.Floor(f); }
-        // t is clamped to [0, 1].
-        public static float Lerp(float a, float b, float t) { return a + (b - a) * Clamp01(t); }
-        // Equal within a small relative tolerance.
-        public static bool Approximately(float a, float b)
-        {
-            return Abs(b - a) < Max(1e-6f * Max(Abs(a), Abs(b)), Epsilon * 8f);
-        }
-        // Wraps t into [0, length).
-        public static float Repeat(float t, float length)
-        {
-            return Clamp(t - (float)System.Math.Floor(t / length) * length, 0f, length);
-        }
     }
 
     // Pseudo-random numbers from one shared System.Random.
