@@ -51,7 +51,7 @@ namespace UnityEngine
             return original is GameObject ? clone as T : clone.GetComponent(original.GetType()) as T;
         }
 
-        // Clones a whole hierarchy as Unity would: new components with the serialized fields copied,
+        // Clones a whole hierarchy as Unity would: new components with the serialized (public) fields copied,
         // references into the cloned hierarchy pointing at the clones.
         static GameObject Clone(GameObject original, Vector3 position, Quaternion rotation)
         {
@@ -82,7 +82,6 @@ namespace UnityEngine
                 if (c is Transform) continue;
                 var copy = (Component)Activator.CreateInstance(c.GetType(), true);
                 go.Attach(copy);
-                if (c is Behaviour b) ((Behaviour)copy).enabled = b.enabled;
                 map[c] = copy;
                 pairs.Add(new KeyValuePair<Component, Component>(c, copy));
             }
@@ -95,12 +94,8 @@ namespace UnityEngine
         {
             for (Type t = type; t != null && t != typeof(Component); t = t.BaseType)
             {
-                foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                {
-                    bool serialized = f.IsPublic || f.GetCustomAttribute<SerializeField>() != null;
-                    if (!serialized || f.IsInitOnly || !Serializable(f.FieldType)) continue;
-                    f.SetValue(dst, Remap(f.GetValue(src), map));
-                }
+                foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly))
+                    if (Serializable(f.FieldType)) f.SetValue(dst, Remap(f.GetValue(src), map));
             }
         }
 
@@ -130,9 +125,6 @@ namespace UnityEngine
             return value;
         }
     }
-
-    [AttributeUsage(AttributeTargets.Field)]
-    public class SerializeField : Attribute { }
 
     public class GameObject : Object
     {
@@ -244,8 +236,7 @@ namespace UnityEngine
 
         void Collect<T>(List<T> found)
         {
-            foreach (Component c in components)
-                if (c is T t) found.Add(t);
+            found.AddRange(GetComponents<T>());
             foreach (Transform child in transform.children) child.gameObject.Collect(found);
         }
 
