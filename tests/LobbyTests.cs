@@ -36,7 +36,7 @@ public class LobbyTests
         Assert.Contains("starting host", shown);
         Assert.Contains("MainScreen (hidden)", shown);
         Assert.Contains("ServerStopButton button", shown);
-        Assert.Equal(7800, NetworkServer.listenPort);
+        Assert.Equal(7800, Scene.room.networkPort);
         Assert.True(Play.Local.isLocalPlayer && Play.Local.isServer);
         Assert.True(Play.Local.rb.velocity.magnitude > 30);
         Assert.InRange(Play.Local.transform.position.y, 100, 320);
@@ -78,7 +78,7 @@ public class LobbyTests
     {
         Play.Run("key H\nwait 1\nkey X\nwait 0.1");
         Assert.Null(Play.Local);
-        Assert.Empty(NetworkServer.spawned);
+        Assert.Empty(Host.objects.FindAll(go => go.activeSelf && go.GetComponent<NetworkIdentity>() != null));
         Assert.False(GameObject.Find("Network").GetComponent<NetworkRoomController>().thisServer);
         Assert.True(Scene.room.mainScreen.gameObject.activeSelf);
         Assert.False(Scene.room.serverStopButton.activeSelf);

@@ -38,8 +38,8 @@ namespace UnityEngine.Networking
     public static class NetworkServer
     {
         public static bool active;
-        public static int listenPort;
-        public static List<GameObject> spawned = new List<GameObject>();
+        internal static int listenPort;
+        internal static List<GameObject> spawned = new List<GameObject>();
         static List<GameObject> sceneObjects = new List<GameObject>();
         static List<NetworkClient> clients = new List<NetworkClient>();
         static Dictionary<short, NetworkMessageDelegate> handlers = new Dictionary<short, NetworkMessageDelegate>();
