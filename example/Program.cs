@@ -147,12 +147,13 @@ public static class Program
     static GameObject Find(string label)
     {
         GameObject first = null;
+        PlaneController local = LocalPlayer();
         foreach (GameObject go in Host.objects)
         {
             if (Label(go) == label || go.name + "#" + go.GetInstanceID() == label) return go;
             if (go.name == label && go.activeInHierarchy)
             {
-                if (go.GetComponentInParent<PlaneController>() == LocalPlayer() && LocalPlayer() != null) return go;
+                if (local != null && go.GetComponentInParent<PlaneController>() == local) return go;
                 if (first == null) first = go;
             }
         }

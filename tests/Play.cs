@@ -16,11 +16,8 @@ public static class Play
         if (!keepPrefs) File.Delete(prefs);
         PlayerPrefs.path = prefs;
         UnityEngine.Random.InitState(3);
-        var output = new StringWriter();
-        System.Console.SetOut(output);
         Program.Start();
-        Program.Run(new StringReader(commands));
-        return output.ToString();
+        return More(commands);
     }
 
     // More commands in the same run.

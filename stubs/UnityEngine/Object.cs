@@ -36,18 +36,13 @@ namespace UnityEngine
 
         public static T Instantiate<T>(T original) where T : Object
         {
-            GameObject go = original as GameObject ?? (original as Component).gameObject;
-            return Cloned(original, Clone(go, go.transform.position, go.transform.rotation));
+            Transform t = original is GameObject g ? g.transform : (original as Component).transform;
+            return Instantiate(original, t.position, t.rotation);
         }
 
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
         {
-            GameObject go = original as GameObject ?? (original as Component).gameObject;
-            return Cloned(original, Clone(go, position, rotation));
-        }
-
-        static T Cloned<T>(T original, GameObject clone) where T : Object
-        {
+            GameObject clone = Clone(original as GameObject ?? (original as Component).gameObject, position, rotation);
             return original is GameObject ? clone as T : clone.GetComponent(original.GetType()) as T;
         }
 

@@ -72,10 +72,11 @@ namespace UnityEngine
         {
             Vector3 dir = direction.normalized;
             int steps = (int)(maxDistance / 10) + 1;
+            Terrain[] terrains = Terrain.activeTerrains;
             for (int i = 0; i <= steps; i++)
             {
                 Vector3 p = origin + dir * (maxDistance * i / steps);
-                foreach (Terrain t in Terrain.activeTerrains)
+                foreach (Terrain t in terrains)
                     if (t.Covers(p) && p.y <= t.transform.position.y + t.SampleHeight(p)) return true;
             }
             return false;
