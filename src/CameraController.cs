@@ -99,7 +99,7 @@ public class CameraController : MonoBehaviour
 
                 // Enable respawn button and stop cooldown
                 planeController.respawnButton.interactable = true;
-                planeController.StopCoroutine(planeController.RespawnCooldown());
+                planeController.StopCoroutine(planeController.respawnRoutine);
             }
             else // Main orbiting section
             {

@@ -84,8 +84,8 @@ public class NetworkRoomController : NetworkManager
     {
         PlayerPrefs.Save();
 
-        playing = true;
         networkPort = int.Parse(portInput.text);
+        playing = true;
 
         username = usernameInput.text;
         Debug.Log("starting host");
@@ -97,9 +97,9 @@ public class NetworkRoomController : NetworkManager
     {
         PlayerPrefs.Save();
 
+        networkPort = int.Parse(portInput.text);
         playing = true;
 
-        networkPort = int.Parse(portInput.text);
         networkAddress = ipInput.text;
         thisClient = StartClient();
 
@@ -179,6 +179,8 @@ public class NetworkRoomController : NetworkManager
 
     public override void OnClientDisconnect(NetworkConnection connection)
     {
+        base.OnClientDisconnect(connection);
+        playing = false;
         mainScreen.gameObject.SetActive(true);
         serverStopButton.SetActive(false);
     }

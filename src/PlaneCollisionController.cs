@@ -280,7 +280,7 @@ public class PlaneCollisionController : MonoBehaviour
 
     void OnTriggerEnter(Collider other)
     {
-        if(other.gameObject.layer == 12)
+        if(other.gameObject.layer == 12 && pC.isLocalPlayer && isAttached)
         {
             Collide(true);
         }

@@ -78,7 +78,7 @@ public class PlaneController : NetworkBehaviour
     public bool showingSettings = false;
     public GameObject settingsPanel;
     private bool isRespawnable = false;
-    private Coroutine respawnRoutine;
+    public Coroutine respawnRoutine;
     public Button respawnButton;
     private NetworkRoomController network;
     public AudioClip metalSound, dirtSound, crashSound;
@@ -186,7 +186,7 @@ public class PlaneController : NetworkBehaviour
             if (!cameraController.isCrashed)
             {
                 // Spin the propellor according to the throttle for feedback
-                if (propellorTR.parent = gameObject.transform)
+                if (propellorTR.parent == gameObject.transform)
                 {
                     propellorTR.Rotate(Vector3.forward * (throttle * 1.13f + 20), Space.World);
                 }

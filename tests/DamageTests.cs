@@ -55,6 +55,20 @@ public class DamageTests
     }
 
     [Fact]
+    public void LayerTwelveTriggersWearOnlyTheLocalPlayersAttachedParts()
+    {
+        Play.Run("key H\nwait 0.1\njoin Bob\nwait 0.1\nhit Wing Terrain\nwait 0.1");
+        GameObject debris = new GameObject("Debris");
+        debris.layer = 12;
+        debris.AddComponent<Collider>().isTrigger = true;
+        GameObject bobsWing = Play.Joined("Bob").wing.gameObject;
+        Play.More("hit Debris " + Play.Label(Play.Part<Transform>("Wing").gameObject) + "\nhit Debris " + Play.Label(bobsWing) + "\nhit Debris Elevator\nwait 0.1");
+        Assert.Single(Play.All("BrokenWing(Clone)"));
+        Assert.Equal(0, bobsWing.GetComponent<PlaneCollisionController>().cut);
+        Assert.Equal(0.1f, Play.Part<PlaneCollisionController>("Elevator").cut, 4);
+    }
+
+    [Fact]
     public void TheTenthBulletHitBreaksThePartOffAsAPiece()
     {
         GameObject bullet = BobsBullet();

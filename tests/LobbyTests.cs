@@ -89,6 +89,7 @@ public class LobbyTests
     {
         Play.Run("key S\nkey C\nwait 1\nclick StopServerOnly\nwait 0.1");
         Assert.Null(Play.Local);
+        Assert.Null(Scene.room.client);
         Assert.True(Scene.room.mainScreen.gameObject.activeSelf);
         Assert.False(Scene.room.serverStopButton.activeSelf);
     }
