@@ -69,7 +69,7 @@ public class CameraController : MonoBehaviour
         // Getting the minimum height of the camera (terrain height + 5)
         try
         {
-            minHeight = (float)GetClosestCurrentTerrain(transform.position).SampleHeight(transform.position) + 5; // Getting the terrain sample height at the current position of the camera
+            minHeight = GetClosestCurrentTerrain(transform.position).SampleHeight(transform.position) + 5; // Getting the terrain sample height at the current position of the camera
         }
         catch (System.NullReferenceException)
         {

@@ -922,7 +922,7 @@ public class PlaneController : NetworkBehaviour
     {
         VelocityMessage velMsg = new VelocityMessage();
         velMsg.velocity = velToSend;
-        network.client.Send((short)1002, velMsg);
+        network.client.Send(1002, velMsg);
     }
 
     void OnServerReceiveVelocity(NetworkMessage velMsg)
