@@ -240,7 +240,7 @@ public class PlaneCollisionController : MonoBehaviour
         }
         // The flag true marks the spawned object as the body. Part spawns from DestroyedNotBody
         // pass false.
-        pC.CmdSpawnObjects(base.name, base.transform.position, base.transform.rotation, true, pC.gameObject, cut);
+        pC.CmdSpawnObjects(name, transform.position, transform.rotation, true, pC.gameObject, cut);
     }
 
     void DestroyedNotBody()
@@ -275,7 +275,7 @@ public class PlaneCollisionController : MonoBehaviour
             pC.rudderGone = true;
         }
 
-        pC.CmdSpawnObjects(base.name, base.transform.position, base.transform.rotation, false, pC.gameObject, cut);
+        pC.CmdSpawnObjects(name, transform.position, transform.rotation, false, pC.gameObject, cut);
     }
 
     void OnTriggerEnter(Collider other)
