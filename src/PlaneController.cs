@@ -508,7 +508,7 @@ public class PlaneController : NetworkBehaviour
         // calculates rotation based on whether we need the plane to be pointed north or south
         // pointing towards 0,0,0 most of the time
         Vector3 eulerAngles = Vector3.zero;
-        float rotY = Mathf.Atan(-pos.z / pos.x) * 57.29578f;
+        float rotY = Mathf.Atan(-pos.z / pos.x) * Mathf.Rad2Deg;
         if (pos.x > 0)
         {
             rotY += 180;
@@ -809,7 +809,7 @@ public class PlaneController : NetworkBehaviour
             mult = (1 / (1 + Mathf.Exp((-speed / 4) + 3)));
         } else if (speed > 37)
         {
-            mult = mult = (1 / (1 + Mathf.Exp(speed/2-60)));
+            mult = (1 / (1 + Mathf.Exp(speed/2-60)));
         }
         return mult;
     }

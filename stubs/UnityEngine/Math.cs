@@ -209,7 +209,7 @@ namespace UnityEngine
     {
         public const float PI = 3.14159274f;
         public const float Deg2Rad = PI / 180f;
-        public const float Rad2Deg = 180f / PI;
+        public const float Rad2Deg = 1f / Deg2Rad;
 
         // 1 for f >= 0 (including 0), else -1.
         public static float Sign(float f) { return f >= 0f ? 1f : -1f; }
